@@ -1,0 +1,6 @@
+using System.Windows;
+
+namespace AlriFen {
+    public partial class App : Application {
+    }
+}
