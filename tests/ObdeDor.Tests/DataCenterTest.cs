@@ -2,7 +2,6 @@ using System;
 using System.IO;
 using System.Net;
 using System.Net.Sockets;
-using ObdeDor.Config;
 using Xunit;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
@@ -30,7 +29,6 @@ namespace ObdeDor.Tests
 			dataCenterUri = "http://" + address + "/";
 			server = new DataCenter.Server(address, Path.Combine(folder, "stores.txt"), bufferFolder);
 			server.Start();
-			ObdeDorConfiguration.Instance.InstanceID = "test";
 		}
 
 		protected static int FreePort()
