@@ -65,7 +65,7 @@ namespace ObdeDor.Tests
 			NewRelay(dataCenterUri, ((IPEndPoint)controller.LocalEndpoint).Port).Pass();
 
 			Assert.Equal("<M StoreNumber=\"5678\">Hello</M>", Received());
-			Assert.False(Directory.Exists(bufferFolder) && Directory.GetFiles(bufferFolder).Length > 0);
+			Assert.Empty(Directory.GetFiles(bufferFolder));
 		}
 
 		[Fact]
