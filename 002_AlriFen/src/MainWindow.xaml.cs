@@ -92,9 +92,12 @@ namespace AlriFen {
             }
 
             ServiceController serviceController = new ServiceController("ObdeDor");
-            // Stop is sent only to a service that is not already stopped or stopping.
-            if (serviceController.Status != ServiceControllerStatus.Stopped && serviceController.Status != ServiceControllerStatus.StopPending) {
-                serviceController.Stop();
+            // Stop is sent only to a service that is not already stopped or stopping; a stopping
+            // one is waited for too, as Start fails until it has stopped.
+            if (serviceController.Status != ServiceControllerStatus.Stopped) {
+                if (serviceController.Status != ServiceControllerStatus.StopPending) {
+                    serviceController.Stop();
+                }
                 try {
                     serviceController.WaitForStatus(ServiceControllerStatus.Stopped, TimeSpan.FromSeconds(30));
                 } catch (System.ServiceProcess.TimeoutException) {
