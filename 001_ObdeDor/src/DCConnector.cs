@@ -233,21 +233,21 @@ namespace ObdeDor
 		{
 			try
 			{
-				TerminalDataAdapter message2 = new TerminalDataAdapter(message);
+				TerminalDataAdapter terminalData = new TerminalDataAdapter(message);
 
 				WSDB2 wsEZHost = new WSDB2(dataUri,
 					"EXEC [Buffer].[AddLorreVanMessage] @StoreNumber, @SatelliteNumber, @TerminalNumber, @MessageID, @InstanceID, @Data",
 					60, // Commad Timeout
 					60);
 
-				wsEZHost.Parameters.Add(new WSDBParameter("@StoreNumber", message2.Terminal.StoreNumber, System.Data.SqlDbType.NVarChar, System.Data.ParameterDirection.Input, 50));
-				wsEZHost.Parameters.Add(new WSDBParameter("@SatelliteNumber", message2.Terminal.SatelliteNumber, System.Data.SqlDbType.NVarChar, System.Data.ParameterDirection.Input, 50));
-				wsEZHost.Parameters.Add(new WSDBParameter("@TerminalNumber", message2.Terminal.TerminalNumber, System.Data.SqlDbType.NVarChar, System.Data.ParameterDirection.Input, 50));
-				wsEZHost.Parameters.Add(new WSDBParameter("@MessageID", message2.MessageId, System.Data.SqlDbType.NVarChar, System.Data.ParameterDirection.Input, 50));
+				wsEZHost.Parameters.Add(new WSDBParameter("@StoreNumber", terminalData.Terminal.StoreNumber, System.Data.SqlDbType.NVarChar, System.Data.ParameterDirection.Input, 50));
+				wsEZHost.Parameters.Add(new WSDBParameter("@SatelliteNumber", terminalData.Terminal.SatelliteNumber, System.Data.SqlDbType.NVarChar, System.Data.ParameterDirection.Input, 50));
+				wsEZHost.Parameters.Add(new WSDBParameter("@TerminalNumber", terminalData.Terminal.TerminalNumber, System.Data.SqlDbType.NVarChar, System.Data.ParameterDirection.Input, 50));
+				wsEZHost.Parameters.Add(new WSDBParameter("@MessageID", terminalData.MessageId, System.Data.SqlDbType.NVarChar, System.Data.ParameterDirection.Input, 50));
 				wsEZHost.Parameters.Add(new WSDBParameter("@InstanceID", ObdeDorConfiguration.Instance.InstanceID, System.Data.SqlDbType.NVarChar, System.Data.ParameterDirection.Input, 50));
 				// The message body goes as its outer XML string into an Xml parameter, so it must
 				// be well-formed.
-				wsEZHost.Parameters.Add(new WSDBParameter("@Data", message2.Data.OuterXml, System.Data.SqlDbType.Xml, System.Data.ParameterDirection.Input));
+				wsEZHost.Parameters.Add(new WSDBParameter("@Data", terminalData.Data.OuterXml, System.Data.SqlDbType.Xml, System.Data.ParameterDirection.Input));
 
 				wsEZHost.OnError += new LogError(RequestErr);
 				wsEZHost.OnWarning += new LogWarning(RequestReport);
