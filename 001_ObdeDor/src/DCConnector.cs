@@ -72,9 +72,6 @@ namespace ObdeDor
 			// Get the default gateway address to help with initial gateway detection
 			IPAddress defaultGateway = GetGatewayAddress();
 
-			// Get the terminal number of the terminal.
-			string terminalNumber = pos.TerminalNumber;
-
 			// Construct status data for determining local controller IP.
 			XElement statusData =
 				new XElement("StatusData",
@@ -84,10 +81,7 @@ namespace ObdeDor
 
 			logger.InfoFormat("Sending information to DataCenter: {0}", statusData);
 
-			string ipString = null;
-			// The terminal number from POSData is passed straight through, so the local
-			// terminalNumber above is not what reaches the service.
-			ipString = GetControllerIp(serviceUri, strStoreNumber, pos.SatelliteNumber, pos.TerminalNumber, statusData);
+			string ipString = GetControllerIp(serviceUri, strStoreNumber, pos.SatelliteNumber, pos.TerminalNumber, statusData);
 
 			IPAddress ipAddress;
 			// A null address is returned both when the service call fails and when the returned
